@@ -1,9 +1,6 @@
 using System;
-using Racelogic.Maths;
 using Racelogic.Core;
 using IndoorPositioningSystem.Properties;
-using Racelogic.DataSource;
-using Racelogic.Utilities;
 using System.Runtime.InteropServices;
 
 namespace IndoorPositioningSystem.ViewModels
@@ -123,6 +120,60 @@ namespace IndoorPositioningSystem.ViewModels
             FileName = fileName;
             OnFileSelected = onFileSelected;
         }
+    }
+
+    public struct ShowWarningParam
+    {
+        public string Message { get; private set; }
+
+        public ShowWarningParam(string message)
+        {
+            Message = message;
+        }
+    }
+
+    /// <summary>
+    /// The receiver asks the question and calls OnAnswer with true for yes.
+    /// </summary>
+    public struct YesNoQueryMessageParam
+    {
+        public string Question { get; private set; }
+        public Action<bool> OnAnswer { get; private set; }
+
+        public YesNoQueryMessageParam(string question, Action<bool> onAnswer)
+        {
+            Question = question;
+            OnAnswer = onAnswer;
+        }
+    }
+
+    /// <summary>
+    /// The receiver answers through OnAnswer, within Send, whether the site can be saved that way.
+    /// </summary>
+    public struct CanSaveSiteMessageParam
+    {
+        public bool IsSaveAs { get; private set; }
+        public Action<bool> OnAnswer { get; private set; }
+
+        public CanSaveSiteMessageParam(bool isSaveAs, Action<bool> onAnswer)
+        {
+            IsSaveAs = isSaveAs;
+            OnAnswer = onAnswer;
+        }
+    }
+
+    public struct SaveSiteMessageParam
+    {
+        public bool SaveAs { get; private set; }
+
+        public SaveSiteMessageParam(bool saveAs)
+        {
+            SaveAs = saveAs;
+        }
+    }
+
+    public struct CalculatePingTableParam
+    {
     }
 
     /// <summary>

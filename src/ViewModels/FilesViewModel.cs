@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
-using Racelogic.Utilities;
 using System.Windows;
 using GalaSoft.MvvmLight.Messaging;
 using System.IO;
@@ -57,7 +56,7 @@ namespace IndoorPositioningSystem.ViewModels
         {
             // The list held in settings is kept, so the finalizer can write the edited order back
             // into it.
-            UsersRecentFilesList = settings.RecentFiles.Files;
+            UsersRecentFilesList = settings.RecentFiles;
             RecentFiles = new ObservableCollection<RecentFile>(UsersRecentFilesList);
 
             BrowseFiles = new RacelogicCommand(ExecuteBrowseFiles, CanBrowseFiles);

@@ -1,10 +1,8 @@
 using GalaSoft.MvvmLight;
-using IndoorPositioningSystem.Enums;
-using IndoorPositioningSystem.Models;
 using IndoorPositioningSystem.Properties;
 using IndoorPositioningSystem.Views;
-using Melmevo.Core;
-using Melmevo.Core.Win;
+using Racelogic.Core;
+using Racelogic.Core.Win;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -112,10 +110,10 @@ namespace IndoorPositioningSystem.ViewModels
             DataPort.Handshake = Handshake.None;
             DataPort.ReceivedBytesThreshold = 1;
             DataPort.ReadBufferSize = 128;
-            AddMarker = new Melmevo.Core.Win.MelmevoCommand(ExecuteAddMarker, CanAddMarker);
-            ClearMarkers = new Melmevo.Core.Win.MelmevoCommand(ExecuteClearMarkers, CanClearMarkers);
-            ConfigureSettings = new Melmevo.Core.Win.MelmevoCommand(ExecuteConfigureSettings, CanConfigureSettings);
-            CloseConfigureSettings = new Melmevo.Core.Win.MelmevoCommand(ExecuteCloseConfigureSettings, CanCloseConfigureSettings);
+            AddMarker = new Racelogic.Core.Win.RacelogicCommand(ExecuteAddMarker, CanAddMarker);
+            ClearMarkers = new Racelogic.Core.Win.RacelogicCommand(ExecuteClearMarkers, CanClearMarkers);
+            ConfigureSettings = new Racelogic.Core.Win.RacelogicCommand(ExecuteConfigureSettings, CanConfigureSettings);
+            CloseConfigureSettings = new Racelogic.Core.Win.RacelogicCommand(ExecuteCloseConfigureSettings, CanCloseConfigureSettings);
         }
 
         #endregion Constructor
@@ -275,7 +273,9 @@ namespace IndoorPositioningSystem.ViewModels
             {
                 OriginRotation = Main.Site.RotationAngleRadians;
                 ManualOrigin = new Location();
-                if (GetGlobalCoordinates(Main.Site, out var globalOrigin))
+                // A site with a global origin fixes the local frame there, rotated by the site's angle.
+                IsManualOrigin = GetGlobalCoordinates(Main.Site, out var globalOrigin);
+                if (IsManualOrigin)
                 {
                     ManualOrigin.SetDecimalDegrees(globalOrigin.latitude, globalOrigin.longitude, globalOrigin.altitude);
                     lock (GlobalOrigin)
@@ -908,11 +908,11 @@ namespace IndoorPositioningSystem.ViewModels
                 hadOrientationData = true;
                 hadFizData = true;
 
-                DebugData = hadData ? new DebugData {
-                    AccControl = $"{latestPos.UWB_X.ToString("F2").PadLeft(6)},{latestPos.UWB_Y.ToString("F2").PadLeft(6)},{latestPos.UWB_Z.ToString("F2").PadLeft(6)},{latestPos.UWB_speed.ToString("F2").PadLeft(6)}",
-                    Imu = $"{latestPos.IMU_XAcc.ToString("F2").PadLeft(5)},{latestPos.IMU_YAcc.ToString("F2").PadLeft(5)},{latestPos.IMU_ZAcc.ToString("F2").PadLeft(5)}",
-                    Quad = $"{(latestPos.IMU_YawRate.ToString("000.00000"))} {(latestPos.IMU_PitchRate.ToString("000.00000"))} {(latestPos.IMU_RollRate.ToString("000.00000"))}"
-                } : new DebugData();
+                DebugData = hadData ? new DebugData(
+                    $"{latestPos.UWB_X.ToString("F2").PadLeft(6)},{latestPos.UWB_Y.ToString("F2").PadLeft(6)},{latestPos.UWB_Z.ToString("F2").PadLeft(6)},{latestPos.UWB_speed.ToString("F2").PadLeft(6)}",
+                    $"{latestPos.IMU_XAcc.ToString("F2").PadLeft(5)},{latestPos.IMU_YAcc.ToString("F2").PadLeft(5)},{latestPos.IMU_ZAcc.ToString("F2").PadLeft(5)}",
+                    $"{(latestPos.IMU_YawRate.ToString("000.00000"))} {(latestPos.IMU_PitchRate.ToString("000.00000"))} {(latestPos.IMU_RollRate.ToString("000.00000"))}"
+                ) : new DebugData();
                 // Shows the status text with its code as four hex digits while the average rate is
                 // above 1 Hz. Otherwise it shows the no-data text.
                 KalmanFilterStatus = hadKFData ? averageRate.average > 1.0 ? $"{KfStatusToText(kfStatus)} 0x{kfStatus.ToString("X4")}" : Resources.NoData : null;

@@ -2,14 +2,12 @@ using CommonServiceLocator;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Messaging;
 using Racelogic.Core;
-using Racelogic.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
 using Racelogic.Core.Win;
 using IndoorPositioningSystem.Properties;
-using Racelogic.DataSource.OpenGL;
 
 namespace IndoorPositioningSystem.ViewModels
 {
@@ -107,8 +105,6 @@ namespace IndoorPositioningSystem.ViewModels
             }
             private set { allBeacons = value; }
         }
-
-        private Comms ComPort { get; set; }
 
         bool CanConnectDisconnect(object param)
         {

@@ -1,5 +1,3 @@
-using IndoorPositioningSystem.Comms;
-using IndoorPositioningSystem.Helper;
 using IndoorPositioningSystem.Properties;
 using System;
 using System.Linq;
@@ -26,7 +24,8 @@ namespace IndoorPositioningSystem.ViewModels
             Universal,
             NMEA,
             unknown,
-            waiting
+            waiting,
+            indoorNav
         };
 
         // Bit flags used in the position output message

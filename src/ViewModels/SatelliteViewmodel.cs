@@ -75,4 +75,46 @@ namespace IndoorPositioningSystem.ViewModels
             this.valid = posToClone.valid;
         }
     }
+
+    internal class ECEFLocation
+    {
+        internal bool valid;
+        internal double X;
+        internal double Y;
+        internal double Z;
+
+        internal ECEFLocation()
+        {
+            this.valid = false;
+        }
+
+        internal ECEFLocation(ECEFLocation posToClone)
+        {
+            this.X = posToClone.X;
+            this.Y = posToClone.Y;
+            this.Z = posToClone.Z;
+            this.valid = posToClone.valid;
+        }
+    }
+
+    internal class ENULocation
+    {
+        internal bool valid;
+        internal double E;
+        internal double N;
+        internal double U;
+
+        internal ENULocation()
+        {
+            this.valid = false;
+        }
+
+        internal ENULocation(ENULocation posToClone)
+        {
+            this.E = posToClone.E;
+            this.N = posToClone.N;
+            this.U = posToClone.U;
+            this.valid = posToClone.valid;
+        }
+    }
 }

@@ -1,6 +1,5 @@
 using System.Linq;
 using Racelogic.Core;
-using Racelogic.Maths;
 
 namespace IndoorPositioningSystem.ViewModels
 {

@@ -92,10 +92,16 @@ namespace IndoorPositioningSystem.ViewModels
         }
 
         /// <summary>
-        /// Calls cleanup functions when the program is being closed
+        /// Calls cleanup functions when the program is being closed: once the view models are
+        /// dropped and finalized, FilesViewModel has written the recent files back, and the
+        /// settings are saved.
         /// </summary>
         public static void Cleanup()
         {
+            SimpleIoc.Default.Reset();
+            System.GC.Collect();
+            System.GC.WaitForPendingFinalizers();
+            Properties.Settings.Default.Save();
         }
     }
 }

@@ -19,7 +19,6 @@ namespace IndoorPositioningSystem.Views
     using IndoorPositioningSystem.ViewModels;
 
     using Racelogic.Core;
-    using Racelogic.DataSource;
 
     using Point = System.Windows.Point;
 
