@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using GalaSoft.MvvmLight.Messaging;
 using IndoorPositioningSystem.ViewModels;
 using Xunit;
@@ -62,6 +63,25 @@ namespace IndoorPositioningSystem.Tests
             files.ClearUnpinnedFiles.Execute(null);
             Assert.Equal(new[] { "c" }, Order());
             Assert.False(files.ClearUnpinnedFiles.CanExecute(null));
+        }
+
+        [Fact]
+        public void RecentFilesAndPinsLastAcrossRuns()
+        {
+            EditAndDropTheList();
+
+            ViewModelLocator.Cleanup();
+            Properties.Settings.Default.Reload();
+
+            Assert.Equal(new[] { ("b", true), ("a", false) },
+                new RecentFileSettings().RecentFiles.Select(f => (f.FileName, f.IsPinned)));
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void EditAndDropTheList()
+        {
+            FilesViewModel files = Files("a", "b");
+            files.PinOrUnPinFile.Execute(files.RecentFiles[1]);
         }
     }
 }
