@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 
 namespace IndoorPositioningSystem.Converters
@@ -34,10 +35,10 @@ namespace IndoorPositioningSystem.Converters
             {
                 var themeResourceUri = string.IsNullOrWhiteSpace(assemblyName) ? new Uri(fileName ?? "", UriKind.Relative) : new Uri(@"pack://application:,,,/" + assemblyName + ";component/" + fileName, UriKind.Absolute);
 
-                var dictionary = new ResourceDictionary() { Source = themeResourceUri };
-                if (!Application.Current.Resources.MergedDictionaries.Contains(dictionary))
+                // Matched by source, so the file is loaded and merged only once.
+                if (!Application.Current.Resources.MergedDictionaries.Any(dictionary => dictionary.Source == themeResourceUri))
                 {
-                    Application.Current.Resources.MergedDictionaries.Add(dictionary);
+                    Application.Current.Resources.MergedDictionaries.Add(new ResourceDictionary() { Source = themeResourceUri });
                 }
             }
         }

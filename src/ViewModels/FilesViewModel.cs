@@ -54,8 +54,8 @@ namespace IndoorPositioningSystem.ViewModels
 
         public FilesViewModel(IRecentFiles settings)
         {
-            // The list held in settings is kept, so the finalizer can write the edited order back
-            // into it.
+            // The list held in settings is kept, so Cleanup can write the edited order back into
+            // it.
             UsersRecentFilesList = settings.RecentFiles;
             RecentFiles = new ObservableCollection<RecentFile>(UsersRecentFilesList);
 
@@ -73,17 +73,23 @@ namespace IndoorPositioningSystem.ViewModels
             Messenger.Default.Register<UpdateRecentFileListMessage>(this, UpdateRecentFileList);
         }
 
+        ~FilesViewModel()
+        {
+            Cleanup();
+        }
+
         /// <summary>
         /// Copies the on-screen list back into the settings list so pins and reordering are kept.
-        /// It only runs when the object is collected.
+        /// ViewModelLocator.Cleanup calls it before the settings are saved.
         /// </summary>
-        ~FilesViewModel()
+        public override void Cleanup()
         {
             if (UsersRecentFilesList != null)
             {
                 UsersRecentFilesList.Clear();
                 UsersRecentFilesList.AddRange(RecentFiles);
             }
+            base.Cleanup();
         }
 
         internal void OnCreateNewSite(string param)
@@ -125,7 +131,10 @@ namespace IndoorPositioningSystem.ViewModels
                         FileAction = FileActionType.Open;
                     }
                 }
-                catch (Exception) { }
+                catch (Exception e)
+                {
+                    Messenger.Default.Send(new ShowWarningParam($"{e.Message}{Environment.NewLine}({filename})"));
+                }
             }
         }
 
@@ -220,8 +229,8 @@ namespace IndoorPositioningSystem.ViewModels
 
         void ExecuteClearUnpinnedFiles(object param)
         {
-            // This builds a new collection, so the settings list only sees the change when the
-            // finalizer runs.
+            // This builds a new collection, so the settings list only sees the change when
+            // Cleanup runs.
             RecentFiles = new ObservableCollection<RecentFile>(RecentFiles.Where(file => file.IsPinned));
             RaisePropertyChanged("RecentFiles");
         }
@@ -241,11 +250,14 @@ namespace IndoorPositioningSystem.ViewModels
                     {
                         File.Delete(file.FileName);
                     }
-                    catch (IOException) { }
+                    catch (IOException e)
+                    {
+                        Messenger.Default.Send(new ShowWarningParam(e.Message));
+                        return;
+                    }
                 }
 
-                // The entry is removed from the list even if the file was missing or could not be
-                // deleted.
+                // The entry is removed from the list even if the file was missing.
                 RemoveFromList.Execute(param);
             }
         }

@@ -716,6 +716,14 @@ namespace IndoorPositioningSystem.ViewModels
                         }
                     }
                 }
+                // Bytes before SerialStart hold no message, so they are dropped and the rest moves
+                // to the front; otherwise a stream that never decodes fills the buffer.
+                lock (SerialBuffer)
+                {
+                    BytesWaiting -= SerialStart;
+                    Array.Copy(SerialBuffer, SerialStart, SerialBuffer, 0, BytesWaiting);
+                    SerialStart = 0;
+                }
             }
         }
 
@@ -938,23 +946,29 @@ namespace IndoorPositioningSystem.ViewModels
                 RaisePropertyChangedOnUi(nameof(Data));
                 RaisePropertyChangedOnUi(nameof(DebugData));
 
+                string distance;
                 lock (Markers)
                 {
                     // Distance in the plane from the current filtered position to the most
-                    // recently added marker.
-                    DistanceToMarker = Markers.Count == 0 ? "----" : $"{Math.Sqrt(((Markers.Last().X - fX) * (Markers.Last().X - fX)) + ((Markers.Last().Y - fY) * (Markers.Last().Y - fY))).ToString("0.00 m")}";
+                    // recently added marker. It is shown after the lock is released, since showing
+                    // it waits for the UI thread, which may be waiting for this lock.
+                    distance = Markers.Count == 0 ? "----" : $"{Math.Sqrt(((Markers.Last().X - fX) * (Markers.Last().X - fX)) + ((Markers.Last().Y - fY) * (Markers.Last().Y - fY))).ToString("0.00 m")}";
                 }
+                DistanceToMarker = distance;
 
                 // Drops the oldest points while they are older than HistoryLength, or older than 0
                 // when history is hidden. At least one point is always kept, so LastLocation,
                 // which AddMarker uses, has a source.
-                while (PositionHistory.Count > 1 && PositionHistory[0].ageSeconds(LastHistTime) > (ShowHistory ? HistoryLength : 0))
+                lock (PositionHistory)
                 {
-                    PositionHistory.RemoveAt(0);
-                }
-                if (PositionHistory.Count > 0)
-                {
-                    LastLocation = PositionHistory.Last().Point;
+                    while (PositionHistory.Count > 1 && PositionHistory[0].ageSeconds(LastHistTime) > (ShowHistory ? HistoryLength : 0))
+                    {
+                        PositionHistory.RemoveAt(0);
+                    }
+                    if (PositionHistory.Count > 0)
+                    {
+                        LastLocation = PositionHistory.Last().Point;
+                    }
                 }
 
                 UpdatePositionAndMarkers();
@@ -996,10 +1010,12 @@ namespace IndoorPositioningSystem.ViewModels
         private string TimeMStoText(int time)
         {
             string returnData = "";
+            // Rounded before splitting, so 999 ms carries into the seconds.
+            time += 5;
             returnData = (time / 3600000).ToString("00");
             returnData += ":" + ((time / 60000) % 60).ToString("00");
             returnData += ":" + ((time / 1000) % 60).ToString("00");
-            returnData += "." + (((time % 1000) + 5) / 10).ToString("00");
+            returnData += "." + ((time % 1000) / 10).ToString("00");
             return returnData;
         }
 

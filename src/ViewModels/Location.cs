@@ -221,6 +221,7 @@ namespace IndoorPositioningSystem.ViewModels
 
             llaValid = false;
             ecefValid = false;
+            utmValid = false;
             enuValid = true;
         }
 
@@ -381,7 +382,7 @@ namespace IndoorPositioningSystem.ViewModels
             longitude = llaPosition.longitude;
             altitude = llaPosition.altitude;
 
-            return true;
+            return llaValid;
         }
 
 

@@ -1,5 +1,6 @@
 using IndoorPositioningSystem.Properties;
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -716,7 +717,7 @@ namespace IndoorPositioningSystem.ViewModels
         {
             int hrs = Convert.ToInt32(NMEATime.Substring(0, 2));
             int min = Convert.ToInt32(NMEATime.Substring(2, 2));
-            double sec = Convert.ToDouble(NMEATime.Substring(4));
+            double sec = Convert.ToDouble(NMEATime.Substring(4), CultureInfo.InvariantCulture);
             return (int)((sec * 1000) + 0.5) + min * 60 * 1000 + (hrs * 3600 * 1000);
         }
 
@@ -752,7 +753,7 @@ namespace IndoorPositioningSystem.ViewModels
                     return false;
 
                 X = Convert.ToInt32(Elements[2].Substring(0, 2));
-                X += (Convert.ToDouble(Elements[2].Substring(2)) / 60);
+                X += (Convert.ToDouble(Elements[2].Substring(2), CultureInfo.InvariantCulture) / 60);
                 if (Elements[3] == "S") X = -X;
 
 
@@ -761,7 +762,7 @@ namespace IndoorPositioningSystem.ViewModels
                     return false;
 
                 Y = Convert.ToInt32(Elements[4].Substring(0, 3));
-                Y += (Convert.ToDouble(Elements[4].Substring(3)) / 60);
+                Y += (Convert.ToDouble(Elements[4].Substring(3), CultureInfo.InvariantCulture) / 60);
                 if (Elements[5] == "W") Y = -Y;
 
                 if (Elements[6].Length > 0)
@@ -775,9 +776,9 @@ namespace IndoorPositioningSystem.ViewModels
                     Beacons = 0;
 
                 if (Elements[9].Length > 0)
-                    Z = Convert.ToDouble(Elements[9]);
+                    Z = Convert.ToDouble(Elements[9], CultureInfo.InvariantCulture);
                 if (Elements[11].Length > 0)
-                    Z += Convert.ToDouble(Elements[11]);
+                    Z += Convert.ToDouble(Elements[11], CultureInfo.InvariantCulture);
 
                 valid = true;
 

@@ -92,15 +92,12 @@ namespace IndoorPositioningSystem.ViewModels
         }
 
         /// <summary>
-        /// Calls cleanup functions when the program is being closed: once the view models are
-        /// dropped and finalized, FilesViewModel has written the recent files back, and the
-        /// settings are saved.
+        /// Calls cleanup functions when the program is being closed: FilesViewModel writes the
+        /// recent files back, then the settings are saved.
         /// </summary>
         public static void Cleanup()
         {
-            SimpleIoc.Default.Reset();
-            System.GC.Collect();
-            System.GC.WaitForPendingFinalizers();
+            ServiceLocator.Current.GetInstance<FilesViewModel>().Cleanup();
             Properties.Settings.Default.Save();
         }
     }

@@ -131,6 +131,11 @@ namespace IndoorPositioningSystem.Views
         private bool IsUpdating { get; set; } = false;
 
         /// <summary>
+        /// The last coverage calculation and drawing started by Update.
+        /// </summary>
+        private Task drawing = Task.CompletedTask;
+
+        /// <summary>
         /// historyCanvas exists only after InitializeComponent, so it is handed to LiveViewModel
         /// afterwards. The cursor is captured so MouseLeave can restore it.
         /// </summary>
@@ -164,9 +169,9 @@ namespace IndoorPositioningSystem.Views
             Messenger.Default.Unregister<DisplayBeaconCoverage>(this, this.OnMapViewModelSettingsChanged);
 
             this.resizeDelayTimer.Enabled = false;
-            this.beaconClickResetTimer.Elapsed -= this.ResizeDelayTimer_Elapsed;
-            this.resizeDelayTimer.Enabled = false;
-            this.beaconClickResetTimer.Elapsed -= this.ResizeDelayTimer_Elapsed;
+            this.resizeDelayTimer.Elapsed -= this.ResizeDelayTimer_Elapsed;
+            this.beaconClickResetTimer.Enabled = false;
+            this.beaconClickResetTimer.Elapsed -= this.BeaconClickResetTimer_Elapsed;
         }
 
         #region Events
@@ -1061,6 +1066,11 @@ namespace IndoorPositioningSystem.Views
         {
             if (!IsResizing)
             {
+                // A calculation still running reads CanvasSize and range, and draws when it ends,
+                // so it is waited out before they change and the canvas is cleared.
+                while (!this.drawing.IsCompleted)
+                    await this.drawing;
+
                 this.IsUpdating = true;
                 this.ClearCanvas();
 
@@ -1075,7 +1085,7 @@ namespace IndoorPositioningSystem.Views
 
                     // Coverage is computed off the UI thread. Its image is added before the grid
                     // and beacons, so it is drawn beneath them.
-                    await Task.Run(() =>
+                    await (this.drawing = Task.Run(() =>
                     {
                         if (this.ViewModel.ShowBeaconCoverage != DisplayBeaconCoverage.Off && this.ViewModel.BeaconsAreInUse)
                             this.DrawBeaconsInRange(beacons, this.ViewModel.ShowBeaconCoverage);
@@ -1087,7 +1097,7 @@ namespace IndoorPositioningSystem.Views
                                 this.DrawBeacons(beacons);
                                 this.IsUpdating = false;
                             });
-                    });
+                    }));
                 }
             }
         }

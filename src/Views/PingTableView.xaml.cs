@@ -85,7 +85,8 @@ namespace IndoorPositioningSystem.Views
         {
             if (sender is ItemsControl itemsControl)
             {
-                // Dropping the binding makes the next show rebind against the new Site.
+                // Dropping the binding makes the next show rebind against the new Site; while the
+                // table is shown, it rebinds after the next layout pass.
                 IsReady = false;
 
                 BindingOperations.ClearBinding(itemsControl, ItemsControl.ItemsSourceProperty);
@@ -100,6 +101,8 @@ namespace IndoorPositioningSystem.Views
                 if (e.NewValue is Site newSite)
                 {
                     newSite.PropertyChanged += Site_PropertyChanged;
+                    if (itemsControl.IsVisible)
+                        itemsControl.LayoutUpdated += Ctrl_LayoutUpdated;
                 }
             }
         }

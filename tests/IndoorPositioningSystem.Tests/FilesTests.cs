@@ -1,7 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
+using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
 using IndoorPositioningSystem.ViewModels;
 using Xunit;
@@ -68,20 +69,18 @@ namespace IndoorPositioningSystem.Tests
         [Fact]
         public void RecentFilesAndPinsLastAcrossRuns()
         {
-            EditAndDropTheList();
+            SimpleIoc.Default.Register<IRecentFiles>(() => new RecentFileSettings { RecentFiles = new List<RecentFile> { new RecentFile("a"), new RecentFile("b") } });
+            SimpleIoc.Default.Register<FilesViewModel>();
+            FilesViewModel files = SimpleIoc.Default.GetInstance<FilesViewModel>();
+            files.PinOrUnPinFile.Execute(files.RecentFiles[1]);
 
+            // The window still holds the list when the program closes.
             ViewModelLocator.Cleanup();
             Properties.Settings.Default.Reload();
 
             Assert.Equal(new[] { ("b", true), ("a", false) },
                 new RecentFileSettings().RecentFiles.Select(f => (f.FileName, f.IsPinned)));
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static void EditAndDropTheList()
-        {
-            FilesViewModel files = Files("a", "b");
-            files.PinOrUnPinFile.Execute(files.RecentFiles[1]);
+            GC.KeepAlive(files);
         }
     }
 }
