@@ -505,10 +505,10 @@ namespace IndoorPositioningSystem.ViewModels
                 XConf = BitConverter.ToSingle(messageBuffer, offset + 30);
                 YConf = BitConverter.ToSingle(messageBuffer, offset + 34);
                 ZConf = BitConverter.ToSingle(messageBuffer, offset + 38);
-                HeadConf = BitConverter.ToSingle(messageBuffer, offset + BinMessageHeader);
-                SpeedConf = BitConverter.ToSingle(messageBuffer, offset + BinMessageHeader + 4);
-                PositionResidual = BitConverter.ToSingle(messageBuffer, offset + BinMessageHeader + 8);
-                VelocityResidual = BitConverter.ToSingle(messageBuffer, offset + BinMessageHeader + 12);
+                HeadConf = BitConverter.ToSingle(messageBuffer, offset + 42);
+                SpeedConf = BitConverter.ToSingle(messageBuffer, offset + 46);
+                PositionResidual = BitConverter.ToSingle(messageBuffer, offset + 50);
+                VelocityResidual = BitConverter.ToSingle(messageBuffer, offset + 54);
 
                 for (int ii = 0; ii < byteCount - 2; ii++)
                 {
@@ -657,7 +657,7 @@ namespace IndoorPositioningSystem.ViewModels
             uint poly = 4129;
             uint remainder = 0;
 
-            byteCount = BinMessageHeader;
+            byteCount = 42;
             logTime = DateTime.UtcNow;
             dataType = RxMessageFormat.MoCapLocal;
 
@@ -671,7 +671,7 @@ namespace IndoorPositioningSystem.ViewModels
             
             KF_Roll = (BitConverter.ToSingle(messageBuffer, offset + 28));
             KF_Pitch = (BitConverter.ToSingle(messageBuffer, offset + 32));
-            KF_Yaw = (BitConverter.ToSingle(messageBuffer, offset + NewMessageHeader1));
+            KF_Yaw = (BitConverter.ToSingle(messageBuffer, offset + 36));
             heading = KF_Yaw;
 
             for (int ii = 0; ii < byteCount - 2; ii++)
