@@ -324,7 +324,7 @@ namespace IndoorPositioningSystem.ViewModels
                 {
                     Running = false;
                     while (UpdateScreenRunning)
-                        Thread.Sleep(KfDebugLen);
+                        Thread.Sleep(1000 / ScreenUpdateRate);
                     AutoEvent.Set();
                     SerialReadThread?.Join();
                     DataPort.DataReceived -= DataPort_DataReceived;
@@ -767,7 +767,7 @@ namespace IndoorPositioningSystem.ViewModels
             UpdateScreenRunning = true;
             while (Running)
             {
-                Thread.Sleep(KfDebugLen);
+                Thread.Sleep(1000 / ScreenUpdateRate);
 
                 //clear data
                 numResults = 0;
