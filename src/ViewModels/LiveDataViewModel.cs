@@ -849,7 +849,7 @@ namespace IndoorPositioningSystem.ViewModels
                                 }
                                 if (beaconCount > maxBeaconCount)
                                     maxBeaconCount = beaconCount;
-                                if ((LatestResults[0].outputFlags & 0x400) == 0x400)
+                                if ((LatestResults[0].outputFlags & PositionOutputData.OUTPUT_FIZ_DATA) == PositionOutputData.OUTPUT_FIZ_DATA)
                                 {
                                     // found fiz data
                                     zoom = LatestResults[0].zoom;
@@ -857,7 +857,7 @@ namespace IndoorPositioningSystem.ViewModels
                                     iris = LatestResults[0].iris;
                                     hadFizData = true;
                                 }
-                                if (((LatestResults[0].outputFlags & 0x4) == 0x4) && (LatestResults[0].dataType != PositionOutputData.RxMessageFormat.indoorNav)) // if we have kf yaw (from VB3i/VB410) it's filtered VIPS heading
+                                if (((LatestResults[0].outputFlags & PositionOutputData.OUTPUT_ORIENTATION) == PositionOutputData.OUTPUT_ORIENTATION) && (LatestResults[0].dataType != PositionOutputData.RxMessageFormat.indoorNav)) // if we have kf yaw (from VB3i/VB410) it's filtered VIPS heading
                                 {
                                     // found filtered attitude
                                     fRoll = (float)LatestResults[0].KF_Roll;
@@ -904,8 +904,8 @@ namespace IndoorPositioningSystem.ViewModels
                     if (lastType == PositionOutputData.RxMessageFormat.KFDebug)
                         hadData = true;
                     if (lastType == PositionOutputData.RxMessageFormat.Universal)
-                        if ((latestPos.outputFlags & 0x100) == 0x100 ||
-                            (latestPos.outputFlags & 0x080) == 0x080) // Time critical and IMU data
+                        if ((latestPos.outputFlags & PositionOutputData.OUTPUT_RAW_IMU) == PositionOutputData.OUTPUT_RAW_IMU ||
+                            (latestPos.outputFlags & PositionOutputData.OUTPUT_RAW_VIPS) == PositionOutputData.OUTPUT_RAW_VIPS)
                             hadData = true;
                 }
 

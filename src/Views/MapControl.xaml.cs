@@ -419,8 +419,8 @@ namespace IndoorPositioningSystem.Views
         {
             // Draw a cross at the origin.
             Point point = MetresToPixels(default(Point));
-            this.displayCanvas.Children.Add(this.GetLine(false, point.X + 5, point.Y, point.X - 5, point.Y));
-            this.displayCanvas.Children.Add(this.GetLine(false, point.X, point.Y + 5, point.X, point.Y - 5));
+            this.displayCanvas.Children.Add(this.GetLine(false, point.X + MarkSize, point.Y, point.X - MarkSize, point.Y));
+            this.displayCanvas.Children.Add(this.GetLine(false, point.X, point.Y + MarkSize, point.X, point.Y - MarkSize));
 
             // Draw each beacon.
             foreach (Beacon beacon in beacons)
