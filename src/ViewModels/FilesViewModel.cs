@@ -103,7 +103,7 @@ namespace IndoorPositioningSystem.ViewModels
             if (File.Exists(fileName))
                 OpenFile(fileName);
             else
-                Messenger.Default.Send(new ShowWarningParam($"{IndoorPositioningSystem.Properties.Resources.FileNotFound}{Environment.NewLine}({fileName})"));
+                Messenger.Default.Send(new ShowWarningParam($"{Resources.FileNotFound}{Environment.NewLine}({fileName})"));
         }
 
         /// <summary>

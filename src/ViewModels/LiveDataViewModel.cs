@@ -110,10 +110,10 @@ namespace IndoorPositioningSystem.ViewModels
             DataPort.Handshake = Handshake.None;
             DataPort.ReceivedBytesThreshold = 1;
             DataPort.ReadBufferSize = 128;
-            AddMarker = new Racelogic.Core.Win.RacelogicCommand(ExecuteAddMarker, CanAddMarker);
-            ClearMarkers = new Racelogic.Core.Win.RacelogicCommand(ExecuteClearMarkers, CanClearMarkers);
-            ConfigureSettings = new Racelogic.Core.Win.RacelogicCommand(ExecuteConfigureSettings, CanConfigureSettings);
-            CloseConfigureSettings = new Racelogic.Core.Win.RacelogicCommand(ExecuteCloseConfigureSettings, CanCloseConfigureSettings);
+            AddMarker = new RacelogicCommand(ExecuteAddMarker, CanAddMarker);
+            ClearMarkers = new RacelogicCommand(ExecuteClearMarkers, CanClearMarkers);
+            ConfigureSettings = new RacelogicCommand(ExecuteConfigureSettings, CanConfigureSettings);
+            CloseConfigureSettings = new RacelogicCommand(ExecuteCloseConfigureSettings, CanCloseConfigureSettings);
         }
 
         #endregion Constructor

@@ -578,8 +578,7 @@ namespace IndoorPositioningSystem.ViewModels
             llaPosition.latitude = Math.Atan(WGS84_A * (1.0 - D * D) / (2.0 * m_c * D));
             llaPosition.altitude = (p - WGS84_A * D) * Math.Cos(llaPosition.latitude) + (ecefPosition.Z - m_c) * Math.Sin(llaPosition.latitude);
             // Atan2 gives a longitude in -180..180 and handles X = 0.
-            double lat_atan = Math.Atan2(ecefPosition.Y, ecefPosition.X);
-            llaPosition.longitude = RAD2DEG(lat_atan);
+            llaPosition.longitude = RAD2DEG(Math.Atan2(ecefPosition.Y, ecefPosition.X));
             llaPosition.latitude = RAD2DEG(llaPosition.latitude);
 
             llaValid = true;

@@ -88,7 +88,6 @@ namespace IndoorPositioningSystem.ViewModels
             warped_alpha1 = Math.Tan(Math.PI * raw_alpha1) / Math.PI;
             warped_alpha2 = Math.Tan(Math.PI * raw_alpha2) / Math.PI;
             System.Numerics.Complex w1 = new System.Numerics.Complex(2 * Math.PI * warped_alpha1, 0);
-            System.Numerics.Complex w2 = new System.Numerics.Complex(2 * Math.PI * warped_alpha2, 0);
             for (int i = 0; i < numpoles; ++i)
                 spoles[i] = System.Numerics.Complex.Multiply(spoles[i], w1);
         }
@@ -111,9 +110,7 @@ namespace IndoorPositioningSystem.ViewModels
             expand(ref zpoles, ref botcoeffs);
 
             dc_gain = evaluate(topcoeffs, botcoeffs, numpoles, cone);
-            System.Numerics.Complex some = new System.Numerics.Complex(0, Math.PI * (raw_alpha1 + raw_alpha2));
-            System.Numerics.Complex expSome = System.Numerics.Complex.Exp(some);
-            fc_gain = evaluate(topcoeffs, botcoeffs, numpoles, expSome);
+            fc_gain = evaluate(topcoeffs, botcoeffs, numpoles, System.Numerics.Complex.Exp(new System.Numerics.Complex(0, Math.PI * (raw_alpha1 + raw_alpha2))));
             hf_gain = evaluate(topcoeffs, botcoeffs, numpoles, cmone);
             for (int i = 0; i <= numpoles; ++i)
             {
@@ -137,7 +134,7 @@ namespace IndoorPositioningSystem.ViewModels
                 // A warning is sent for each non-real coefficient, but the design still completes.
                 if (Math.Abs(coeffs[i].Imaginary) > 1e-10)
                 {
-                    Messenger.Default.Send<ShowWarningParam>(new ShowWarningParam(string.Format("mkfilter: coeff of z ^ {0} is not real; poles are not complex conjugates", i)));
+                    Messenger.Default.Send(new ShowWarningParam(string.Format("mkfilter: coeff of z ^ {0} is not real; poles are not complex conjugates", i)));
                 }
             }
         }
@@ -152,9 +149,7 @@ namespace IndoorPositioningSystem.ViewModels
         }
         private System.Numerics.Complex evaluate(System.Numerics.Complex[] topco, System.Numerics.Complex[] botco, int np, System.Numerics.Complex z)
         {
-            System.Numerics.Complex result;
-            result = System.Numerics.Complex.Divide(eval(topco, np, z), eval(botco, np, z));
-            return result;
+            return System.Numerics.Complex.Divide(eval(topco, np, z), eval(botco, np, z));
         }
         private System.Numerics.Complex eval(System.Numerics.Complex[] coeffs, int np, System.Numerics.Complex z)
         {

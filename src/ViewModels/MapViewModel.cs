@@ -32,7 +32,7 @@ namespace IndoorPositioningSystem.ViewModels
         public MapViewModel(LiveDataViewModel liveData)
         {
             Messenger.Default.Register<IList<Beacon>>(this, OnBeaconsChanged);
-            ConnectDisconnect = new Racelogic.Core.Win.RacelogicCommand(ExecuteConnectDisconnect, CanConnectDisconnect);
+            ConnectDisconnect = new RacelogicCommand(ExecuteConnectDisconnect, CanConnectDisconnect);
             LiveData = liveData;
         }
 

@@ -287,10 +287,10 @@ namespace IndoorPositioningSystem.ViewModels
 
             if ((flagValue & OUTPUT_STATUS) == OUTPUT_STATUS)
             {
-                Beacons = (int)(messageBuffer[index]);
+                Beacons = messageBuffer[index];
                 index++;
 
-                solutionType = (int)(messageBuffer[index]);
+                solutionType = messageBuffer[index];
                 index++;
 
                 kfStatus = BitConverter.ToUInt16(messageBuffer, index);
@@ -470,7 +470,7 @@ namespace IndoorPositioningSystem.ViewModels
             
             if(messageBuffer[offset+2] == messageType)
             {
-                Beacons = (int)(messageBuffer[offset+3]);
+                Beacons = messageBuffer[offset+3];
 
                 timeMS = messageBuffer[offset + 6] << 16;
                 timeMS |= messageBuffer[offset + 5] << 8;
@@ -488,8 +488,8 @@ namespace IndoorPositioningSystem.ViewModels
                 heading_c |= messageBuffer[offset + 26] << 8;
                 heading_c |= messageBuffer[offset + 25];
 
-                speed = ((double)(speed_c) * 1.852)/100.0;
-                heading = ((double)(heading_c) / 100.0);
+                speed = (speed_c * 1.852)/100.0;
+                heading = heading_c / 100.0;
 
 
                 int zVal = 0;
@@ -500,7 +500,7 @@ namespace IndoorPositioningSystem.ViewModels
                 if((messageBuffer[offset + 29] & 0x80) != 0)
                     zVal |= unchecked((int)0xFF000000);
 
-                Z = (double)zVal / 100.0;
+                Z = zVal / 100.0;
 
                 XConf = BitConverter.ToSingle(messageBuffer, offset + 30);
                 YConf = BitConverter.ToSingle(messageBuffer, offset + 34);

@@ -934,7 +934,7 @@ namespace IndoorPositioningSystem.Views
         /// <returns></returns>
         private TextBlock GetText(bool isUsed, byte id, Point location)
         {
-            TextBlock textBlock = new TextBlock
+            return new TextBlock
             {
                 UseLayoutRounding = true,
                 SnapsToDevicePixels = true,
@@ -946,8 +946,6 @@ namespace IndoorPositioningSystem.Views
                 VerticalAlignment = System.Windows.VerticalAlignment.Center,
                 HorizontalAlignment = System.Windows.HorizontalAlignment.Center
             };
-
-            return textBlock;
         }
 
         /// <summary>
