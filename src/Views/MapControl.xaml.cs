@@ -547,40 +547,40 @@ namespace IndoorPositioningSystem.Views
         /// </summary>
         private (double max, double min) GetColourValues(double dopMax, double dopMin)
         {
-            (double valueMin, double valueMax, double valueValue) beacon = (0.01, 20, 0.1);
-            (double valueMin, double valueMax, double valueValue) dop = (0, 9.9, 0);
+            (double min, double max, double value) beacon = (0.01, 20, 0.1);
+            (double min, double max, double value) dop = (0, 9.9, 0);
 
             double minDopValue = dopMin;
             double maxDopValue = dopMax;
 
-            if (maxDopValue <= beacon.valueMax && maxDopValue >= beacon.valueMin)
+            if (maxDopValue <= beacon.max && maxDopValue >= beacon.min)
             {
-                beacon.valueValue = maxDopValue;
+                beacon.value = maxDopValue;
             }
-            else if (maxDopValue > beacon.valueMax)
+            else if (maxDopValue > beacon.max)
             {
-                maxDopValue = beacon.valueMax;
-                beacon.valueValue = beacon.valueMax;
+                maxDopValue = beacon.max;
+                beacon.value = beacon.max;
             }
             else
             {
-                maxDopValue = beacon.valueMin;
-                beacon.valueValue = beacon.valueMin;
+                maxDopValue = beacon.min;
+                beacon.value = beacon.min;
             }
 
-            if (minDopValue <= dop.valueMax && minDopValue >= dop.valueMin)
+            if (minDopValue <= dop.max && minDopValue >= dop.min)
             {
-                dop.valueValue = minDopValue;
+                dop.value = minDopValue;
             }
-            else if (minDopValue > dop.valueMax)
+            else if (minDopValue > dop.max)
             {
-                minDopValue = dop.valueMax;
-                dop.valueValue = dop.valueMax;
+                minDopValue = dop.max;
+                dop.value = dop.max;
             }
             else
             {
-                minDopValue = dop.valueMin;
-                dop.valueValue = dop.valueMin;
+                minDopValue = dop.min;
+                dop.value = dop.min;
             }
 
             return (maxDopValue, minDopValue);
