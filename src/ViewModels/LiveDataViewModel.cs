@@ -467,10 +467,13 @@ namespace IndoorPositioningSystem.ViewModels
 
         /// <summary>
         /// Appends whatever the port holds at the current end of the buffer, under the same lock
-        /// the reader uses for compaction, then wakes the reader.
+        /// the reader uses for compaction, then wakes the reader. Nothing is read once Running is
+        /// cleared: Disconnect clears it first and waits out the display loop before closing the port.
         /// </summary>
         private void DataPort_DataReceived(object sender, SerialDataReceivedEventArgs e)
         {
+            if (!Running)
+                return;
             lock (SerialBuffer)
             {
                 BytesWaiting += DataPort.Read(SerialBuffer, BytesWaiting, DataPort.BytesToRead);
